@@ -1,0 +1,17 @@
+using SQLite;
+
+namespace ParkingGIS.Models
+{
+    [Table("priority_signs")]
+    public class PrioritySignsModel 
+    {
+        /// <summary>
+        /// Ids are text. GetSignByIdAsync finds this table by the leading "PRI".
+        /// </summary>
+        [PrimaryKey, AutoIncrement, NotNull] // implies unique primary key, cannot be null
+        public string Id { get; set; } = string.Empty;
+        public string Number { get; set; }
+        public int Common { get; set; }
+        public string Diagram_SVG { get; set; }
+    }
+}
