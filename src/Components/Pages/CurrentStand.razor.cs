@@ -377,6 +377,7 @@ namespace ParkingGIS.Components.Pages
                         if (poleToEdit != null && poleToEdit.Signs.Count() != 0)
                         {
                             StickConditionCss = ConditionConvertor(poleToEdit.Condition);
+                            stickCondition = poleToEdit.Condition;
                             foreach (var item in poleToEdit.Signs)
                             {
                                 if (!string.IsNullOrEmpty(item.SignCode))
@@ -835,6 +836,7 @@ namespace ParkingGIS.Components.Pages
             SvgString4 = string.Empty;
             SvgString5 = string.Empty;
             SvgString6 = string.Empty;
+            SignsList = new string[6, 3];
             CurrentCss1 = "current_sign_Div_Clicked"; CurrentCss2 = ""; CurrentCss3 = ""; CurrentCss4 = ""; CurrentCss5 = ""; CurrentCss6 = "";
             IntsToKeep = currentStand.CurSignStand.Values.Where(id => id != string.Empty).ToList();
             Id = string.Empty;

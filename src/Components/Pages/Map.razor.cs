@@ -332,7 +332,7 @@ namespace ParkingGIS.Components.Pages
                     // Condition picks the cell's background class, while the cell text comes from
                     // conditionText. Lines and signs can therefore label the same numbers
                     // differently.
-                    cellBuilder.AddAttribute(23, "class", "px-2 py-2 " + (context.Condition == 0 ? "bg-success" : context.Condition == 1 ? "bg-warning" : context.Condition == 2 ? "pg-danger" : "pg-secondary"));
+                    cellBuilder.AddAttribute(23, "class", "px-2 py-2 " + (context.Condition == 0 ? "bg-success" : context.Condition == 1 ? "bg-warning" : context.Condition == 2 ? "bg-danger" : "bg-secondary"));
                     cellBuilder.AddAttribute(24, CssScope);
                     cellBuilder.AddContent(25, conditionText(context));
                     cellBuilder.CloseElement();
@@ -1206,9 +1206,9 @@ namespace ParkingGIS.Components.Pages
         public async Task ChangeMarkers()
         {
             await JS.InvokeVoidAsync("leafletMap.clearAllMarkers");
-            // This toggles between layers: 0, null and -1 switch to lines (1), and 1 switches to
-            // poles (0). The value changes only after the load finishes.
-            if (CurrentMarkers == 0 || CurrentMarkers == null || CurrentMarkers == -1)
+            // This toggles between layers: 0, null, -1 and -2 switch to lines (1), and 1 switches
+            // to poles (0). The value changes only after the load finishes.
+            if (CurrentMarkers == 0 || CurrentMarkers == null || CurrentMarkers == -1 || CurrentMarkers == -2)
             {
                 await GetAllLines();
                 CurrentMarkers = 1;
@@ -2016,9 +2016,9 @@ namespace ParkingGIS.Components.Pages
         [JSInvokable]
         public async Task GetPoleInformation(Guid id)
         {
-            // No info dialog opens while CurrentMarkers is 0. Null, -1, -2 and other values go on
-            // to load the pole.
-            if(CurrentMarkers == 0)
+            // No info dialog opens while CurrentMarkers is -1, where a click places the new pole.
+            // Null, 0, -2 and other values go on to load the pole.
+            if(CurrentMarkers == -1)
             {
                 return;
             }

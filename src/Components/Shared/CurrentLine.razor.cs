@@ -447,7 +447,7 @@ namespace ParkingGIS.Components.Shared
             double lambda = L;
             double prevLambda;
 
-            double sinSigma, cosSigma, sigma;
+            double sinSigma, cosSigma, sigma, cos2SigmaM;
             double sinAlpha, cosSqAlpha, C;
             int iterLimit = 100;
             do
@@ -465,9 +465,10 @@ namespace ParkingGIS.Components.Shared
                 sigma = Math.Atan2(sinSigma, cosSigma);
                 sinAlpha = cosU1 * cosU2 * sinLambda / sinSigma;
                 cosSqAlpha = 1 - sinAlpha * sinAlpha;
+                cos2SigmaM = cosSigma - 2 * sinU1 * sinU2 / cosSqAlpha;
                 C = f / 16 * cosSqAlpha * (4 + f * (4 - 3 * cosSqAlpha));
                 prevLambda = lambda;
-                lambda = L + (1 - C) * f * sinAlpha * (sigma + C * sinSigma * (cosSigma + C * cosSigma * (-1 + 2 * cosSigma * cosSigma)));
+                lambda = L + (1 - C) * f * sinAlpha * (sigma + C * sinSigma * (cos2SigmaM + C * cos2SigmaM * (-1 + 2 * cos2SigmaM * cos2SigmaM)));
                 iterLimit--;
             } while (Math.Abs(lambda - prevLambda) > 1e-12 && iterLimit > 0);
             // Reaching the pass limit throws a plain Exception out to the caller, which is
@@ -479,9 +480,9 @@ namespace ParkingGIS.Components.Shared
             double A = 1 + uSq / 16384 * (4096 + uSq * (-768 + uSq * (320 - 175 * uSq)));
             double B = uSq / 1024 * (256 + uSq * (-128 + uSq * (74 - 47 * uSq)));
 
-            double deltaSigma = B * sinSigma * (cosSigma + B / 4 * (cosSigma * (-1 + 2 * cosSigma * cosSigma) -
-                                                                       B / 6 * cosSigma * (-3 + 4 * sinSigma * sinSigma) *
-                                                                       (-3 + 4 * cosSigma * cosSigma)));
+            double deltaSigma = B * sinSigma * (cos2SigmaM + B / 4 * (cosSigma * (-1 + 2 * cos2SigmaM * cos2SigmaM) -
+                                                                       B / 6 * cos2SigmaM * (-3 + 4 * sinSigma * sinSigma) *
+                                                                       (-3 + 4 * cos2SigmaM * cos2SigmaM)));
 
             double s = b * A * (sigma - deltaSigma);
 
@@ -633,7 +634,7 @@ namespace ParkingGIS.Components.Shared
                         else
                         {
                             var result = await CreateExtendedLineCalc(CurrentLine.StartLatitude, CurrentLine.StartLongitude, CurrentLine.EndLatitude, CurrentLine.EndLongitude, LineLength, "1");
-                            await JS.InvokeVoidAsync("leafletMap.EditLine", Id, result.first.Latitude, result.first.Longitude, CurrentLine.EndLatitude, CurrentLine.EndLongitude);
+                            await JS.InvokeVoidAsync("leafletMap.EditLine", Id, result.second.Latitude, result.second.Longitude, CurrentLine.EndLatitude, CurrentLine.EndLongitude);
                         }
                     }
                     else
@@ -644,11 +645,20 @@ namespace ParkingGIS.Components.Shared
             }
         }
 
+        /// <summary>
+        /// Lengthens the line at its start by LineLength metres, back along its own bearing.
+        /// </summary>
         private async Task GrowBack()
         {
+            navM?.NavigateTo($"map/1/-1/-1", false, false);
             if (!string.IsNullOrEmpty(Id))
             {
                 var CurrentLine = await GetTheCurrentLine();
+                if (CurrentLine.StartLatitude != 0)
+                {
+                    var result = await CreateExtendedLineCalc(CurrentLine.StartLatitude, CurrentLine.StartLongitude, CurrentLine.EndLatitude, CurrentLine.EndLongitude, LineLength, "-1");
+                    await JS.InvokeVoidAsync("leafletMap.EditLine", Id, result.first.Latitude, result.first.Longitude, CurrentLine.StartLatitude, CurrentLine.StartLongitude);
+                }
             }
         }
     }
