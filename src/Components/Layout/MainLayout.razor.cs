@@ -1,14 +1,18 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
 
 namespace ParkingGIS.Components.Layout
 {
     /// <summary>
-    /// The page body under a nav bar that only a signed-in user sees.
+    /// The page body under a nav bar that only a signed-in user sees. Its links reload the app at
+    /// their address, since the map sets up its layer on its first render only.
     /// </summary>
     public class MainLayout : LayoutComponentBase
     {
+        [Inject] private NavigationManager Navigation { get; set; } = default!;
+
         private static readonly (string Href, string Text)[] Links =
         {
             ("map/0/-1/-1", "Στήλοι"),
@@ -53,7 +57,7 @@ namespace ParkingGIS.Components.Layout
             builder.CloseElement();
         }
 
-        private static void AddLink(RenderTreeBuilder builder, int sequence, string cssClass, string href, string text)
+        private void AddLink(RenderTreeBuilder builder, int sequence, string cssClass, string href, string text)
         {
             builder.OpenRegion(sequence);
             builder.OpenElement(0, "li");
@@ -61,7 +65,9 @@ namespace ParkingGIS.Components.Layout
             builder.OpenElement(2, "a");
             builder.AddAttribute(3, "class", cssClass);
             builder.AddAttribute(4, "href", href);
-            builder.AddContent(5, text);
+            builder.AddAttribute(5, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Navigation.NavigateTo(href, true)));
+            builder.AddEventPreventDefaultAttribute(6, "onclick", true);
+            builder.AddContent(7, text);
             builder.CloseElement();
             builder.CloseElement();
             builder.CloseRegion();
@@ -70,7 +76,7 @@ namespace ParkingGIS.Components.Layout
         /// <summary>
         /// A dropdown with one link per condition, 0 to 2.
         /// </summary>
-        private static void AddFilterMenu(RenderTreeBuilder builder, int sequence, string title, Func<int, string> href)
+        private void AddFilterMenu(RenderTreeBuilder builder, int sequence, string title, Func<int, string> href)
         {
             builder.OpenRegion(sequence);
             builder.OpenElement(0, "li");
@@ -89,8 +95,11 @@ namespace ParkingGIS.Components.Layout
                 builder.OpenElement(10, "li");
                 builder.OpenElement(11, "a");
                 builder.AddAttribute(12, "class", "dropdown-item");
-                builder.AddAttribute(13, "href", href(condition));
-                builder.AddContent(14, Conditions[condition]);
+                string address = href(condition);
+                builder.AddAttribute(13, "href", address);
+                builder.AddAttribute(14, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Navigation.NavigateTo(address, true)));
+                builder.AddEventPreventDefaultAttribute(15, "onclick", true);
+                builder.AddContent(16, Conditions[condition]);
                 builder.CloseElement();
                 builder.CloseElement();
             }
