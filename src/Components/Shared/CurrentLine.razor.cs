@@ -270,6 +270,12 @@ namespace ParkingGIS.Components.Shared
             builder.CloseElement();
         }
 
+        /// <summary>
+        /// On /CurrentLine the router sets IsNew, a value of the other route, to null: that is the
+        /// new-line form.
+        /// </summary>
+        protected override void OnParametersSet() => IsNew ??= "0";
+
         protected override async Task OnInitializedAsync()
         {
             var state = await AuthProvider.GetAuthenticationStateAsync();

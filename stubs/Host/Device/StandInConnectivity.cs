@@ -7,7 +7,7 @@ namespace ParkingGIS.Host.Device;
 
 internal sealed class StandInConnectivity : IConnectivity
 {
-    private static readonly TimeSpan ConnectTimeout = TimeSpan.FromMilliseconds(500);
+    private static readonly TimeSpan ConnectTimeout = TimeSpan.FromSeconds(3);
     private static readonly TimeSpan CheckEvery = TimeSpan.FromSeconds(2);
 
     private readonly object gate = new();
