@@ -25,6 +25,16 @@ public class Store
         list.Add(new HistoryEntry(at, by, condition));
     }
 
+    // A sign saved with its pole: an Id if it has none, the pole's stamp where it brings none, a history entry.
+    private void StampSign(Sign sign, Guid poleId, DateTime at, string? by)
+    {
+        if (sign.Id == Guid.Empty) sign.Id = Guid.NewGuid();
+        sign.PoleId = poleId;
+        sign.ModifiedAt ??= at;
+        sign.ModifiedBy ??= by;
+        AddHistory(sign.Id, sign.ModifiedAt.Value, sign.ModifiedBy, sign.Condition);
+    }
+
     public List<HistoryEntry> History(Guid id)
     {
         lock (gate) return history.TryGetValue(id, out var list) ? list.ToList() : new();
@@ -51,11 +61,7 @@ public class Store
             var by = pole.ModifiedBy ?? pole.CreatedBy;
             foreach (var sign in pole.Signs ??= new())
             {
-                if (sign.Id == Guid.Empty) sign.Id = Guid.NewGuid();
-                sign.PoleId = pole.Id;
-                sign.ModifiedAt ??= at;
-                sign.ModifiedBy ??= by;
-                AddHistory(sign.Id, sign.ModifiedAt.Value, sign.ModifiedBy, sign.Condition);
+                StampSign(sign, pole.Id, at, by);
             }
             poles.RemoveAll(p => p.Id == pole.Id);
             poles.Add(pole);
@@ -86,11 +92,8 @@ public class Store
             foreach (var sign in body.Signs)
             {
                 var same = old.Find(o => o.SignCode == sign.SignCode && o.Position == sign.Position);
-                sign.Id = same?.Id ?? (sign.Id != Guid.Empty ? sign.Id : Guid.NewGuid());
-                sign.PoleId = pole.Id;
-                sign.ModifiedAt ??= at;
-                sign.ModifiedBy ??= by;
-                AddHistory(sign.Id, sign.ModifiedAt.Value, sign.ModifiedBy, sign.Condition);
+                if (same != null) sign.Id = same.Id;
+                StampSign(sign, pole.Id, at, by);
             }
             pole.Signs = body.Signs;
             return pole;
