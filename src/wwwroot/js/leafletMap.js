@@ -260,7 +260,8 @@
         if (!marker || !marker.dragging || marker.dragging.enabled()) return;
         marker.dragging.enable();
         marker.once('dragend', () => {
-            marker.dragging.disable();
+            // Leaflet drops the click after the release only while dragging is on.
+            setTimeout(() => marker.dragging.disable(), 0);
             const p = marker.getLatLng();
             call('SetNewMarkerLocation', id, p.lat, p.lng);
         });
@@ -508,7 +509,6 @@
         createLine,
         createExtendedLine,
         editFirstLine,
-        EditLine,
-        get map() { return state.map; }   // for tests and debugging
+        EditLine
     };
 })();
