@@ -92,16 +92,7 @@ namespace ParkingGIS.Components.Layout
             builder.AddAttribute(9, "class", "dropdown-menu dropdown-menu-dark");
             for (int condition = 0; condition < Conditions.Length; condition++)
             {
-                builder.OpenElement(10, "li");
-                builder.OpenElement(11, "a");
-                builder.AddAttribute(12, "class", "dropdown-item");
-                string address = href(condition);
-                builder.AddAttribute(13, "href", address);
-                builder.AddAttribute(14, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Navigation.NavigateTo(address, true)));
-                builder.AddEventPreventDefaultAttribute(15, "onclick", true);
-                builder.AddContent(16, Conditions[condition]);
-                builder.CloseElement();
-                builder.CloseElement();
+                AddLink(builder, 10, "dropdown-item", href(condition), Conditions[condition]);
             }
             builder.CloseElement();
             builder.CloseElement();

@@ -17,7 +17,7 @@
         draft: null,        // layer group: points of the line being made, edit handles
         polygon: null,
         poles: {},          // id -> L.Marker
-        lines: {},          // id -> { id, start, end, lineType, lineColor, condition, layer }
+        lines: {},          // id -> { id, start, end, layer }
         halfLines: {},      // id -> start point, until createSavedLine sends the end
         pendingPole: null,  // { ids, conditions, stickCondition }
         pendingLine: null,  // { id, lineType, lineColor, condition, property, step, start, oldId, isFreeLine }
@@ -299,19 +299,18 @@
             return;
         }
         delete state.halfLines[id];
-        drawLine(id, start, L.latLng(lat, lng), lineType, lineColor, condition);
+        drawLine(id, start, L.latLng(lat, lng), lineType, lineColor);
         applyPendingEdits(id);
     }
 
-    function drawLine(id, start, end, lineType, lineColor, condition) {
+    function lineStyle(lineType, lineColor) {
+        return { color: lineColor || '#ff0000', dashArray: DASH_ARRAYS[lineType] || null, weight: lineWeight() };
+    }
+
+    function drawLine(id, start, end, lineType, lineColor) {
         removeLine(id);
         if (!state.map) return;
-        const layer = L.polyline([start, end], {
-            color: lineColor || '#ff0000',
-            dashArray: DASH_ARRAYS[lineType] || null,
-            weight: lineWeight(),
-            renderer: state.lineRenderer
-        });
+        const layer = L.polyline([start, end], { ...lineStyle(lineType, lineColor), renderer: state.lineRenderer });
         layer.on('click', e => {
             // While a pole or line is being placed, the click goes on to the map as a point.
             if (state.pendingLine || state.pendingPole) return;
@@ -319,7 +318,7 @@
             call('GetLineInformation', id);
         });
         layer.addTo(state.map);
-        state.lines[id] = { id, start, end, lineType, lineColor, condition, layer };
+        state.lines[id] = { id, start, end, layer };
     }
 
     function removeLine(id) {
@@ -399,10 +398,7 @@
         const start = p.start;
         whenLive(() => {
             // Shown until the call returns; the saved line then comes back through createSavedLine.
-            const preview = L.polyline([start, end], {
-                color: p.lineColor || '#ff0000', dashArray: DASH_ARRAYS[p.lineType] || null,
-                weight: lineWeight(), interactive: false
-            });
+            const preview = L.polyline([start, end], { ...lineStyle(p.lineType, p.lineColor), interactive: false });
             state.draft.addLayer(preview);
             call('CreateLines', p.id, start.lat, start.lng, end.lat, end.lng,
                 p.lineType, p.lineColor, p.property, p.condition).then(() => {
@@ -436,10 +432,7 @@
             const handle = L.marker(line[which], { draggable: true, icon, zIndexOffset: 1000 });
             const follow = () => {
                 const current = state.lines[id];
-                if (!current) return null;
-                const p = handle.getLatLng();
-                current[which] = L.latLng(p.lat, p.lng);
-                current.layer.setLatLngs([current.start, current.end]);
+                if (current) moveEnd(current, which, handle.getLatLng());
                 return current;
             };
             handle.on('drag', follow);
@@ -484,9 +477,13 @@
                 return;
             }
         }
-        line[which] = L.latLng(edit.lat, edit.lng);
-        line.layer.setLatLngs([line.start, line.end]);
+        moveEnd(line, which, edit);
         saveLine(line);
+    }
+
+    function moveEnd(line, which, point) {
+        line[which] = L.latLng(point.lat, point.lng);
+        line.layer.setLatLngs([line.start, line.end]);
     }
 
     window.leafletMap = {

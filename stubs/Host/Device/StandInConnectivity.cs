@@ -35,8 +35,7 @@ internal sealed class StandInConnectivity : IConnectivity
         }
     }
 
-    public IEnumerable<ConnectionProfile> ConnectionProfiles =>
-        NetworkAccess == NetworkAccess.Internet ? new[] { ConnectionProfile.Ethernet } : Array.Empty<ConnectionProfile>();
+    public IEnumerable<ConnectionProfile> ConnectionProfiles => Profiles(NetworkAccess);
 
     public void Start()
     {
@@ -67,11 +66,13 @@ internal sealed class StandInConnectivity : IConnectivity
         }
         if (changed)
         {
-            var profiles = now == NetworkAccess.Internet ? new[] { ConnectionProfile.Ethernet } : Array.Empty<ConnectionProfile>();
-            ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(now, profiles));
+            ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(now, Profiles(now)));
         }
         return now;
     }
+
+    private static ConnectionProfile[] Profiles(NetworkAccess access) =>
+        access == NetworkAccess.Internet ? new[] { ConnectionProfile.Ethernet } : Array.Empty<ConnectionProfile>();
 
     private static string? Api => Environment.GetEnvironmentVariable("PARKINGGIS_API");
 
