@@ -1,4 +1,6 @@
+using System.Text.Json;
 using Bunit;
+using Common.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.DependencyInjection;
@@ -17,6 +19,8 @@ namespace ParkingGIS.Tests
     [Collection("app")]
     public abstract class AppTest : BunitContext
     {
+        protected static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+        protected static readonly JsonSerializerOptions Web = new(JsonSerializerDefaults.Web);
         protected readonly ServerFixture Server;
 
         protected AppTest(ServerFixture server)
@@ -44,6 +48,32 @@ namespace ParkingGIS.Tests
         {
             Service<NavigationManager>().NavigateTo(uri);
             return Render<Routes>();
+        }
+
+        /// <summary>
+        /// Signs in as admin, renders the app at the address and waits until that opening has
+        /// drawn its layer (the map script's drawnCall once more).
+        /// </summary>
+        protected async Task<IRenderedComponent<Routes>> OpenMap(string uri, string drawnCall = "scaleMarkers")
+        {
+            await LoginAs("admin", "admin123");
+            int opened = JSInterop.Invocations["leafletMap." + drawnCall].Count;
+            var app = RenderAt(uri);
+            app.WaitForAssertion(() => Assert.Equal(opened + 1, JSInterop.Invocations["leafletMap." + drawnCall].Count), TimeSpan.FromSeconds(15));
+            return app;
+        }
+
+        protected async Task<Pole> ServerPole(Guid id) =>
+            JsonSerializer.Deserialize<Pole>((await Service<IPolesService>().GetPoleById(id)).Content, Web);
+
+        protected async Task<Line> ServerLine(Guid id) =>
+            JsonSerializer.Deserialize<Line>((await Service<ILineService>().GetLineById(id)).Content, Web);
+
+        protected static double Haversine(double lat1, double lng1, double lat2, double lng2)
+        {
+            double rad = Math.PI / 180, dLat = (lat2 - lat1) * rad, dLng = (lng2 - lng1) * rad;
+            double h = Math.Pow(Math.Sin(dLat / 2), 2) + Math.Cos(lat1 * rad) * Math.Cos(lat2 * rad) * Math.Pow(Math.Sin(dLng / 2), 2);
+            return 2 * 6371008.8 * Math.Asin(Math.Sqrt(h));
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Bunit;
 using Common.Models;
 using ParkingGIS.Components;
@@ -8,8 +7,6 @@ namespace ParkingGIS.Tests
 {
     public class CurrentLineTests : AppTest
     {
-        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
         public CurrentLineTests(ServerFixture server) : base(server)
         {
         }
@@ -41,7 +38,7 @@ namespace ParkingGIS.Tests
             await app.FindAll("select")[1].ChangeAsync("#ff00ff");
             await app.FindAll("button").First(b => b.TextContent == "Επεξεργασία").ClickAsync();
 
-            var saved = JsonSerializer.Deserialize<Line>((await Service<ILineService>().GetLineById(line.Id)).Content, new JsonSerializerOptions(JsonSerializerDefaults.Web));
+            var saved = await ServerLine(line.Id);
             Assert.Equal((1, "#ff00ff", 2, 1), (saved.LineType, saved.LineColor, saved.LineProperty, saved.Condition));
         }
 
@@ -119,13 +116,6 @@ namespace ParkingGIS.Tests
             double length = Haversine(endLat, endLng, otherLat, otherLng);
             Assert.InRange(Haversine(lat, lng, endLat, endLng), 49.5, 50.5);
             Assert.InRange(Haversine(lat, lng, otherLat, otherLng), (length + 50) * 0.99, (length + 50) * 1.01);
-        }
-
-        private static double Haversine(double lat1, double lng1, double lat2, double lng2)
-        {
-            double r(double d) => d * Math.PI / 180;
-            double a = Math.Pow(Math.Sin(r(lat2 - lat1) / 2), 2) + Math.Cos(r(lat1)) * Math.Cos(r(lat2)) * Math.Pow(Math.Sin(r(lng2 - lng1) / 2), 2);
-            return 2 * 6371000 * Math.Asin(Math.Sqrt(a));
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.Text;
-using System.Text.Json;
 using Bunit;
 using Common.Models;
 using Microsoft.AspNetCore.Components;
@@ -10,8 +9,6 @@ namespace ParkingGIS.Tests
 {
     public class CurrentStandTests : AppTest
     {
-        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
         public CurrentStandTests(ServerFixture server) : base(server)
         {
         }
@@ -149,8 +146,7 @@ namespace ParkingGIS.Tests
         {
             await app.Find("button[title='Τοποθέτηση']").ClickAsync();
             Assert.EndsWith("/map/-2/-1/-1", Service<NavigationManager>().Uri);
-            var res = await Service<IPolesService>().GetPoleById(id);
-            return JsonSerializer.Deserialize<Pole>(res.Content, new JsonSerializerOptions(JsonSerializerDefaults.Web));
+            return await ServerPole(id);
         }
     }
 }

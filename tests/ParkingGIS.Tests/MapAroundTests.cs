@@ -84,18 +84,6 @@ namespace ParkingGIS.Tests
             }
         }
 
-        /// <summary>
-        /// Renders the app at the address and waits until that opening has drawn its poles.
-        /// </summary>
-        private async Task<IRenderedComponent<Routes>> OpenMap(string uri)
-        {
-            await LoginAs("admin", "admin123");
-            int opened = Count("scaleMarkers");
-            var app = RenderAt(uri);
-            app.WaitForAssertion(() => Assert.Equal(opened + 1, Count("scaleMarkers")), TimeSpan.FromSeconds(15));
-            return app;
-        }
-
         private static IRenderedComponent<Map> Map(IRenderedComponent<Routes> app) => app.FindComponent<Map>();
 
         private int Count(string call) => JSInterop.Invocations["leafletMap." + call].Count;

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Bunit;
 using Common.Models;
 using Microsoft.AspNetCore.Components.Web;
@@ -10,7 +9,6 @@ namespace ParkingGIS.Tests
 {
     public class MapLinesTests : AppTest
     {
-        private static readonly JsonSerializerOptions Web = new(JsonSerializerDefaults.Web);
 
         public MapLinesTests(ServerFixture server) : base(server)
         {
@@ -23,7 +21,7 @@ namespace ParkingGIS.Tests
             var kept = await NewLine(1);
             var deleted = await NewLine(-2);
 
-            await OpenMap("/map/1/-1/-1");
+            await OpenMap("/map/1/-1/-1", "scalePolylines");
 
             var calls = Drawn().Where(a => a[0].Equals(kept)).Select(a => a.Skip(1)).ToList();
             Assert.Equal(2, calls.Count);
@@ -39,7 +37,7 @@ namespace ParkingGIS.Tests
             var fair = await NewLine(1);
             var poor = await NewLine(2);
 
-            await OpenMap("/map/1/-1/2");
+            await OpenMap("/map/1/-1/2", "scalePolylines");
 
             Assert.All(Drawn(), a => Assert.Equal(2, a[5]));
             Assert.Equal(2, Drawn().Count(a => a[0].Equals(poor)));
@@ -65,7 +63,7 @@ namespace ParkingGIS.Tests
         [Fact]
         public async Task CreateLinesSavesTheDrawnLine()
         {
-            var app = await OpenMap("/map/1/-1/-1");
+            var app = await OpenMap("/map/1/-1/-1", "scalePolylines");
             var id = Guid.NewGuid();
 
             await app.InvokeAsync(() => Map(app).CreateLines(id, 37.9801, 23.7301, 37.9811, 23.7311, 2, "#009933", 3, 1));
@@ -83,7 +81,7 @@ namespace ParkingGIS.Tests
             await LoginAs("admin", "admin123");
             var first = await NewLine(0);
             var second = await NewLine(1);
-            var app = await OpenMap("/map/1/-1/-1");
+            var app = await OpenMap("/map/1/-1/-1", "scalePolylines");
 
             await app.InvokeAsync(() => Map(app).UpdateLinesLength(first, 37.9802, 23.7302, 37.9815, 23.7315, second, 37.9815, 23.7315, 37.9820, 23.7320));
 
@@ -98,7 +96,7 @@ namespace ParkingGIS.Tests
         {
             await LoginAs("admin", "admin123");
             var id = await NewLine(0);
-            var app = await OpenMap("/map/1/-1/-1");
+            var app = await OpenMap("/map/1/-1/-1", "scalePolylines");
 
             await app.InvokeAsync(() => Map(app).GetLineInformation(id.ToString()));
             await app.Find("button[title='Επεξεργασία Στοιχείων']").ClickAsync(new MouseEventArgs());
@@ -116,7 +114,7 @@ namespace ParkingGIS.Tests
         {
             await LoginAs("admin", "admin123");
             var id = await NewLine(0);
-            var app = await OpenMap("/map/1/-1/-1");
+            var app = await OpenMap("/map/1/-1/-1", "scalePolylines");
 
             await app.InvokeAsync(() => Map(app).DeleteLine(id));
 
@@ -129,7 +127,7 @@ namespace ParkingGIS.Tests
             await LoginAs("admin", "admin123");
             var id = await NewLine(2);
             await Service<ILineService>().UpdateLine(new Line { Id = id, LineColor = "#0000ff", Condition = 0 });
-            var app = await OpenMap("/map/1/-1/-1");
+            var app = await OpenMap("/map/1/-1/-1", "scalePolylines");
 
             await app.InvokeAsync(() => Map(app).GetLineInformation(id.ToString()));
             await app.Find("button[title='Ιστορικό γραμμής']").ClickAsync(new MouseEventArgs());
@@ -147,7 +145,7 @@ namespace ParkingGIS.Tests
         {
             await LoginAs("admin", "admin123");
             var id = await NewLine(0);
-            var app = await OpenMap("/map/1/-1/-1");
+            var app = await OpenMap("/map/1/-1/-1", "scalePolylines");
             double length = Haversine(37.9800, 23.7300, 37.9810, 23.7310);
 
             await app.InvokeAsync(() => Map(app).ExtendLine(id.ToString(), 20, 37.9810, 23.7310));
@@ -161,14 +159,6 @@ namespace ParkingGIS.Tests
             var (beforeLat, beforeLng) = points[1];
             Assert.Equal(20, Haversine(37.9800, 23.7300, beforeLat, beforeLng), 0.3);
             Assert.Equal(length + 20, Haversine(37.9810, 23.7310, beforeLat, beforeLng), 0.3);
-        }
-
-        private async Task<IRenderedComponent<Routes>> OpenMap(string uri)
-        {
-            await LoginAs("admin", "admin123");
-            var app = RenderAt(uri);
-            app.WaitForAssertion(() => Assert.NotEmpty(JSInterop.Invocations["leafletMap.scalePolylines"]), TimeSpan.FromSeconds(15));
-            return app;
         }
 
         private static Map Map(IRenderedComponent<Routes> app) => app.FindComponent<Map>().Instance;
@@ -197,16 +187,6 @@ namespace ParkingGIS.Tests
             };
             Assert.True((await Service<ILineService>().CreateLine(line)).IsSuccessful);
             return line.Id;
-        }
-
-        private async Task<Line> ServerLine(Guid id) =>
-            JsonSerializer.Deserialize<Line>((await Service<ILineService>().GetLineById(id)).Content, Web);
-
-        private static double Haversine(double lat1, double lng1, double lat2, double lng2)
-        {
-            double rad = Math.PI / 180, dLat = (lat2 - lat1) * rad, dLng = (lng2 - lng1) * rad;
-            double h = Math.Pow(Math.Sin(dLat / 2), 2) + Math.Cos(lat1 * rad) * Math.Cos(lat2 * rad) * Math.Pow(Math.Sin(dLng / 2), 2);
-            return 2 * 6371008.8 * Math.Asin(Math.Sqrt(h));
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Bunit;
 using Common.Models;
 using Microsoft.AspNetCore.Components.Web;
@@ -11,7 +10,6 @@ namespace ParkingGIS.Tests
 {
     public class MapPolesTests : AppTest
     {
-        private static readonly JsonSerializerOptions Web = new(JsonSerializerDefaults.Web);
         private static readonly Guid Area = Guid.Parse("aaaaaaaa-0000-0000-0000-000000000001");
 
         public MapPolesTests(ServerFixture server) : base(server)
@@ -124,14 +122,6 @@ namespace ParkingGIS.Tests
             Assert.DoesNotContain(id, redrawn.Cast<Guid>());
         }
 
-        private async Task<IRenderedComponent<Routes>> OpenMap(string uri)
-        {
-            await LoginAs("admin", "admin123");
-            var app = RenderAt(uri);
-            app.WaitForAssertion(() => Assert.NotEmpty(JSInterop.Invocations["leafletMap.scaleMarkers"]), TimeSpan.FromSeconds(15));
-            return app;
-        }
-
         private static Sign Sign(string code, int position, int condition) =>
             new Sign { SignCode = code, Position = position, Condition = condition };
 
@@ -142,9 +132,6 @@ namespace ParkingGIS.Tests
             Assert.True((await Service<IPolesService>().CreatePole(pole)).IsSuccessful);
             return id;
         }
-
-        private async Task<Pole> ServerPole(Guid id) =>
-            JsonSerializer.Deserialize<Pole>((await Service<IPolesService>().GetPoleById(id)).Content, Web);
 
         private static List<PayloadRow> Rows(IReadOnlyList<object> addPolesArguments) => (List<PayloadRow>)addPolesArguments[4];
 

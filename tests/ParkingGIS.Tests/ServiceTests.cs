@@ -11,7 +11,6 @@ namespace ParkingGIS.Tests
     public class ServiceTests : AppTest
     {
         private static readonly Guid Area = Guid.Parse("aaaaaaaa-0000-0000-0000-000000000001");
-        private static readonly JsonSerializerOptions Web = new(JsonSerializerDefaults.Web);
 
         public ServiceTests(ServerFixture server) : base(server)
         {
