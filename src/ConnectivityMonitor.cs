@@ -16,10 +16,14 @@ public class ConnectivityMonitor
 
     private SQLiteAsyncConnection _database;
     /// <summary>
-    /// A reconnect only replays stored commands while this is true. The handler sets it back to
-    /// false after one pass over a non-empty list.
+    /// A reconnect only replays stored commands while this is true. After one pass over a
+    /// non-empty list the handler sets it to whether any command is still stored.
     /// </summary>
     public bool ThereUnSendCommands = false;//can change to check in DB for if there is unsend commands but this class is running for a whole session and it is easier to evaluate like this
+    /// <summary>
+    /// Taken while a replay runs, so a change that comes meanwhile leaves the stored commands to it.
+    /// </summary>
+    private readonly SemaphoreSlim _replaying = new SemaphoreSlim(1, 1);
     private readonly RestClient _restClient;
     private const string DatabaseFilename = "SignsData209261.db";
 
@@ -46,9 +50,9 @@ public class ConnectivityMonitor
         {
             //If offline was true then check again if connection is back and send the commands after getting the commands,
             //each command we are trying to do another try and if successful then we delete it from DataBase, or leave it for another try
-            //After all of it we change the offline to false again
-            //this is reason we set here that ThereUnSendCommands = false, bacause it is easier to check directly if we have anything by checking the ThereUnSendCommands status
-            if (ThereUnSendCommands) 
+            //After all of it we set ThereUnSendCommands to whether any command is still left to send,
+            //bacause it is easier to check directly if we have anything by checking the ThereUnSendCommands status
+            if (ThereUnSendCommands && _replaying.Wait(0))
             {
 
                 // Retrieve the list of unsend commands
@@ -73,10 +77,10 @@ public class ConnectivityMonitor
                         }
                     }
                     // When the stored list is empty, this line is not reached and the flag stays
-                    // as it was.
-                    ThereUnSendCommands = false;//Setting it here to false because easier to check here directly about ThereUnSendCommands
+                    // as it was. Commands that failed or were skipped keep it set for the next reconnect.
+                    ThereUnSendCommands = (await GetAllUnsendCommands()).Count > 0;
                 }
-
+                _replaying.Release();
             }
         }
     }

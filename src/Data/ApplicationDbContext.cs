@@ -12,13 +12,17 @@ namespace ParkingGIS.Data
         public DbSet<Municipality> Municipality { get; set; }
         public DbSet<MunicipalityUser> MunicipalityUsers { get; set; }
 
-        /// <summary>
-        /// The geography array column and the composite key are set on the ModelBuilder passed to
-        /// this constructor.
-        /// </summary>
-        public ApplicationDbContext(DbContextOptions<ApplicationDbContext> options, ModelBuilder modelBuilder)
+        public ApplicationDbContext(DbContextOptions<ApplicationDbContext> options)
             : base(options)
         {
+        }
+
+        /// <summary>
+        /// The geography array column and the composite key are set on the model EF builds.
+        /// </summary>
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            base.OnModelCreating(modelBuilder);
             // Fluent API. I am configuring the EF Model
             modelBuilder.Entity<Municipality>()
             .Property(p => p.BorderPoints)

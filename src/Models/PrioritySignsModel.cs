@@ -8,7 +8,7 @@ namespace ParkingGIS.Models
         /// <summary>
         /// Ids are text. GetSignByIdAsync finds this table by the leading "PRI".
         /// </summary>
-        [PrimaryKey, AutoIncrement, NotNull] // implies unique primary key, cannot be null
+        [PrimaryKey, NotNull] // implies unique primary key, cannot be null
         public string Id { get; set; } = string.Empty;
         public string Number { get; set; }
         public int Common { get; set; }

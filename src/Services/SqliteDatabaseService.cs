@@ -79,7 +79,7 @@ namespace ParkingGIS.Services
                         // failed download throws with the local file still in place. This deletes
                         // every .db file in the folder, the current one included.
                         await CleanOtherSql();
-                        if (deviceOS == "Windows" || deviceOS == "Android" || deviceOS == "iOS")
+                        if (deviceOS == "Windows" || deviceOS == "Android" || deviceOS == "iOS" || deviceOS == "macOS")
                         {
                             await File.WriteAllBytesAsync(Path.Combine(FileSystem.AppDataDirectory,
                             DatabaseFilename), bytes);

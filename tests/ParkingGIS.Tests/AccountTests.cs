@@ -2,7 +2,9 @@ using Bunit;
 using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Components;
 using ParkingGIS.Components;
+using Microsoft.Extensions.DependencyInjection;
 using ParkingGIS.Data.Authentication;
+using RestSharp;
 
 namespace ParkingGIS.Tests
 {
@@ -22,14 +24,26 @@ namespace ParkingGIS.Tests
         }
 
         [Fact]
-        public async Task SeededUserLogsInToTheMapWithATokenStored()
+        public async Task SeededUserLogsInToTheMapWithATokenStoredAndOneRequest()
         {
-            var app = SubmitLogin("user", "user123");
+            var logins = new LoginCounter();
+            Services.AddSingleton(new RestClient(new RestClientOptions(Environment.GetEnvironmentVariable("PARKINGGIS_API"))
+            {
+                ConfigureMessageHandler = handler => { logins.InnerHandler = handler; return logins; }
+            }));
+            var app = RenderAt("/login");
+            app.Find("#user").Change("user");
+            app.Find("#pass").Change("user123");
+
+            // A click on the submit button, as the browser sends it: the button's click, then the form's submit.
+            app.Find("button").Click();
+            app.Find("form").Submit();
 
             // A full reload at the map, so that the app starts again signed in.
             var navigation = Service<BunitNavigationManager>();
             app.WaitForAssertion(() => Assert.Contains(navigation.History, h => h.Uri == "/map/0/-1/-1" && h.Options.ForceLoad), TimeSpan.FromSeconds(10));
             Assert.False(string.IsNullOrEmpty(await AthStorage.GetTokenAsync()));
+            Assert.Equal(1, logins.Count);
         }
 
         [Fact]
@@ -60,6 +74,23 @@ namespace ParkingGIS.Tests
             var navigation = Service<NavigationManager>();
             app.WaitForAssertion(() => Assert.EndsWith("/login", navigation.Uri), TimeSpan.FromSeconds(10));
             Assert.Null(await AthStorage.GetTokenAsync());
+        }
+
+        /// <summary>
+        /// Counts the login requests that reach the server.
+        /// </summary>
+        private sealed class LoginCounter : DelegatingHandler
+        {
+            public int Count;
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                if (request.RequestUri!.AbsolutePath.EndsWith("/api/Auth/login"))
+                {
+                    Interlocked.Increment(ref Count);
+                }
+                return base.SendAsync(request, cancellationToken);
+            }
         }
     }
 }

@@ -39,5 +39,23 @@ namespace ParkingGIS.Tests
             Assert.Equal(string.Empty, await signs.GetSignByIdAsync("W9"));
             Assert.Equal(string.Empty, await signs.GetSignByIdAsync("X1"));
         }
+
+        [Fact]
+        public void EachSignTableIsCreatedAndKeepsItsTextIds()
+        {
+            using var connection = new SQLiteConnection(Path.GetTempFileName());
+
+            Assert.Equal("M9", Created(connection, new MandatorySignsModel { Id = "M9" }).Id);
+            Assert.Equal("PRO9", Created(connection, new ProhibitorySignsModel { Id = "PRO9" }).Id);
+            Assert.Equal("PRI9", Created(connection, new PrioritySignsModel { Id = "PRI9" }).Id);
+            Assert.Equal("W9", Created(connection, new WarningSignsModel { Id = "W9" }).Id);
+        }
+
+        private static T Created<T>(SQLiteConnection connection, T sign) where T : new()
+        {
+            connection.CreateTable<T>();
+            connection.Insert(sign);
+            return connection.Table<T>().Single();
+        }
     }
 }

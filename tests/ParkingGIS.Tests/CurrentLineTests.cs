@@ -64,6 +64,19 @@ namespace ParkingGIS.Tests
         }
 
         [Fact]
+        public async Task RightArrowOnALineThatAnotherContinuesGoesLineLengthPastTheOther()
+        {
+            var line = await CreateLine(38.5, 23.97, 38.501, 23.971);
+            var next = await CreateLine(38.501, 23.971, 38.502, 23.973);
+
+            await Press(line, 1);
+
+            var args = JSInterop.Invocations["leafletMap.EditLine"].Last().Arguments;
+            Assert.Equal(line.Id.ToString(), args[0]);
+            AssertPointBeyond((double)args[1], (double)args[2], next.EndLatitude, next.EndLongitude, next.StartLatitude, next.StartLongitude);
+        }
+
+        [Fact]
         public async Task LeftArrowHandsEditLineThePointLineLengthBeforeTheStart()
         {
             var line = await CreateLine(38.4, 23.96, 38.401, 23.961);
@@ -84,19 +97,26 @@ namespace ParkingGIS.Tests
         }
 
         /// <summary>
-        /// The length form with LineLength set to 50, one arrow (0 left, 1 right) pressed, and the
-        /// arguments it hands leafletMap.EditLine.
+        /// Press on a line that no other continues, and the arguments it hands leafletMap.EditLine.
         /// </summary>
         private async Task<object[]> Grow(Line line, int arrow)
         {
             Assert.Equal(204, (int)(await Service<ILineService>().GetLineByLatLng(line.EndLatitude, line.EndLongitude, "1")).StatusCode);
+            await Press(line, arrow);
+
+            return Assert.Single(JSInterop.Invocations["leafletMap.EditLine"]).Arguments.ToArray();
+        }
+
+        /// <summary>
+        /// The length form with LineLength set to 50 and one arrow (0 left, 1 right) pressed.
+        /// </summary>
+        private async Task Press(Line line, int arrow)
+        {
             var app = RenderAt($"/CurrentLine/{line.Id}/2");
             LoadedLength(app);
             await app.Find("input").ChangeAsync("50");
 
             await app.FindAll("button.px-4")[arrow].ClickAsync();
-
-            return Assert.Single(JSInterop.Invocations["leafletMap.EditLine"]).Arguments.ToArray();
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using Bunit;
 using Common.Models;
 using Microsoft.AspNetCore.Components;
 using ParkingGIS.Components;
+using ParkingGIS.Data.Authentication;
 using ParkingGIS.Services;
 
 namespace ParkingGIS.Tests
@@ -85,6 +86,21 @@ namespace ParkingGIS.Tests
             var pole = await Place(app, id);
 
             Assert.Equal(2, pole.Condition);
+        }
+
+        [Fact]
+        public async Task AFailedUpdateStaysOnTheEditWithItsMessage()
+        {
+            var id = await CreatePole(0, ("PRO3", 1));
+            var app = await Open($"/CurrentStand/{id}");
+            app.WaitForAssertion(() => Assert.Contains("base64", Slot(app, 0)), Wait);
+            // The session has ended meanwhile: the server answers 401.
+            AthStorage.RemoveToken();
+
+            await app.Find("button[title='Τοποθέτηση']").ClickAsync();
+
+            Assert.Contains("Παρουσιάστηκε πρόβλημα Unauthorized", app.Markup);
+            Assert.EndsWith($"/CurrentStand/{id}", Service<NavigationManager>().Uri);
         }
 
         [Fact]

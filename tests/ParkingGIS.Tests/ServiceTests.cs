@@ -1,6 +1,8 @@
 using System.Net;
+using System.Reflection;
 using System.Text.Json;
 using Common.Models;
+using Microsoft.Maui.Networking;
 using ParkingGIS.Data.Authentication;
 using ParkingGIS.Services;
 using RestSharp;
@@ -122,7 +124,7 @@ namespace ParkingGIS.Tests
         }
 
         [Fact]
-        public async Task PoleSavedWithoutServerIsKeptAndSentWhenTheServerIsBack()
+        public async Task PoleSavedWithoutServerIsKeptAndSentOnceWhenTheServerIsBack()
         {
             await LoginAs("admin", "admin123");
             // The catalogue file holds the unsend_commands table.
@@ -131,27 +133,39 @@ namespace ParkingGIS.Tests
             var poles = Service<IPolesService>();
             var monitor = Service<ConnectivityMonitor>();
             var id = Guid.NewGuid();
+            var signId = Guid.NewGuid();
             Func<Task<List<ParkingGIS.Models.UnsendCommand>>> kept = async () =>
                 (await monitor.GetAllUnsendCommands()).FindAll(c => c.Body.Contains(id.ToString()));
 
             Server.Stop();
             try
             {
-                var response = await poles.CreatePole(new Pole { Id = id, Latitude = 37.973, Longitude = 23.733, AreaCodeId = Area });
+                var response = await poles.CreatePole(new Pole { Id = id, Latitude = 37.973, Longitude = 23.733, AreaCodeId = Area, Signs = { new Sign { Id = signId, SignCode = "M1", Position = 1 } } });
                 Assert.Equal(0, (int)response.StatusCode);
                 Assert.Equal(("api/Poles", "Post"), (await kept()).Select(c => (c.Endpoint, c.Method)).Single());
+                // The session ends before the server is back: that replay is refused, and the command stays.
+                AthStorage.RemoveToken();
             }
             finally
             {
                 Server.Start();
             }
+            await Task.Delay(2000);
+            Assert.Single(await kept());
 
+            // The next reconnect sends it, once, though a second change of network comes at the same time.
+            await LoginAs("admin", "admin123");
+            Server.Restart();
+            typeof(ConnectivityMonitor).GetMethod("OnConnectivityChanged", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(monitor, new object[] { null, new ConnectivityChangedEventArgs(NetworkAccess.Internet, new[] { ConnectionProfile.Ethernet }) });
             for (int i = 0; i < 100 && ((await poles.GetPoleById(id)).StatusCode != HttpStatusCode.OK || (await kept()).Count > 0); i++)
             {
                 await Task.Delay(100);
             }
             Assert.Equal(37.973, (await Read<Pole>(poles.GetPoleById(id))).Latitude);
             Assert.Empty(await kept());
+            await Task.Delay(500);
+            Assert.Single(await Read<List<LinesHistory>>(poles.GetSignsHistory(signId)));
         }
     }
 }

@@ -114,6 +114,12 @@ namespace ParkingGIS.Components.Account
 
         private async Task HandleLogin()
         {
+            // A click on the submit button raises both its onclick and the form's submit, so the
+            // second of the two finds the login already running and sends nothing.
+            if (IsLoading)
+            {
+                return;
+            }
             // With an empty field no request is sent and the controls stay enabled.
             if (string.IsNullOrEmpty(loginModel.Username) || string.IsNullOrEmpty(loginModel.Password))
             {
@@ -125,6 +131,7 @@ namespace ParkingGIS.Components.Account
             // and the disabled controls.
             DisabledButton = "disabled";
             IsDisabled = true;
+            IsLoading = true;
             Message = "Συνδέεστε... Παρακαλώ περιμένετε";
             MessageColor = "text-white";
 
@@ -135,6 +142,7 @@ namespace ParkingGIS.Components.Account
             DisabledButton = string.Empty;
             Message = string.Empty;
             IsDisabled = false;
+            IsLoading = false;
             MessageColor = "text-danger";
 
             if (result.statusCode == HttpStatusCode.OK)

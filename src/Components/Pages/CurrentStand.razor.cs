@@ -419,6 +419,8 @@ namespace ParkingGIS.Components.Pages
                 }
                 else
                 {
+                    // OnClickCurrent toggles, so slot 1 is cleared first for it to stay highlighted.
+                    CurrentCss1 = "";
                     OnClickCurrent(1);
                 }
                 StateHasChanged();
@@ -463,7 +465,9 @@ namespace ParkingGIS.Components.Pages
                     }
                     else
                     {
+                        // A failed update stays on the edit, so its message is seen and the edit kept.
                         ShowMessageModal("Πρόβλημα", $"Παρουσιάστηκε πρόβλημα {res.StatusCode} {res.Content}", null, false);
+                        return;
                     }
                 }
                 else
@@ -484,7 +488,7 @@ namespace ParkingGIS.Components.Pages
 
                     await JS.InvokeVoidAsync("leafletMap.setCreateSignToTrue", rows, stickCondition);
                 }
-                // New posts and edits return to the map with different route values.
+                // New posts and saved edits return to the map with different route values.
                 if(string.IsNullOrEmpty(Id))
                 {
                     navM.NavigateTo("map/-1/-1/-1");

@@ -649,6 +649,7 @@ namespace ParkingGIS.Components.Pages
                 catch (JSException x)
                 {
                     Console.Error.WriteLine("Leaflet init failed: " + x.Message);
+                    HideWaiting();
                     ShowMessageModal("Πρόβλημα", x.Message, null);
                 }
             }
@@ -1441,7 +1442,7 @@ namespace ParkingGIS.Components.Pages
                 C = f / 16 * cosSqAlpha * (4 + f * (4 - 3 * cosSqAlpha));
                 lambdaP = lambda;
                 lambda = deltaLambda + (1 - C) * f * sinAlpha *
-                         (sigma + C * sinSigma * (cos2SigmaM + C * cos2SigmaM * (-1 + 2 * cos2SigmaM * cos2SigmaM)));
+                         (sigma + C * sinSigma * (cos2SigmaM + C * cosSigma * (-1 + 2 * cos2SigmaM * cos2SigmaM)));
                 iterLimit--;
             } while (Math.Abs(lambda - lambdaP) > 1e-12 && iterLimit > 0);
 

@@ -474,7 +474,7 @@ namespace ParkingGIS.Components.Shared
                 cos2SigmaM = cosSigma - 2 * sinU1 * sinU2 / cosSqAlpha;
                 C = f / 16 * cosSqAlpha * (4 + f * (4 - 3 * cosSqAlpha));
                 prevLambda = lambda;
-                lambda = L + (1 - C) * f * sinAlpha * (sigma + C * sinSigma * (cos2SigmaM + C * cos2SigmaM * (-1 + 2 * cos2SigmaM * cos2SigmaM)));
+                lambda = L + (1 - C) * f * sinAlpha * (sigma + C * sinSigma * (cos2SigmaM + C * cosSigma * (-1 + 2 * cos2SigmaM * cos2SigmaM)));
                 iterLimit--;
             } while (Math.Abs(lambda - prevLambda) > 1e-12 && iterLimit > 0);
             // Reaching the pass limit throws a plain Exception out to the caller, which is
@@ -633,7 +633,7 @@ namespace ParkingGIS.Components.Shared
                                 // point and run LineLength metres further.
                                 var result = await CreateExtendedLineCalc(foundLine.StartLatitude, foundLine.StartLongitude, foundLine.EndLatitude, foundLine.EndLongitude, LineLength, "1");
                                 await JS.InvokeVoidAsync("leafletMap.EditLine", Id, result.first.Latitude, result.first.Longitude);
-                                await JS.InvokeVoidAsync("leafletMap.EditLine", Id, foundLine.EndLatitude, foundLine.EndLongitude);
+                                await JS.InvokeVoidAsync("leafletMap.EditLine", Id, result.second.Latitude, result.second.Longitude);
                             }
 
                         }

@@ -26,7 +26,13 @@ namespace ParkingGIS.Data.Authentication
        
         public static void RemoveToken()
         {
+#if ANDROID
+            var context = Android.App.Application.Context;
+            var prefs = context.GetSharedPreferences("my_secure_prefs", Android.Content.FileCreationMode.Private);
+            prefs.Edit().Remove("auth_token").Apply();
+#else
             SecureStorage.Remove("auth_token");
+#endif
         }
     }
 }
