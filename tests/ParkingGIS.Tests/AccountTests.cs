@@ -14,14 +14,15 @@ namespace ParkingGIS.Tests
         {
         }
 
-        private IRenderedComponent<Routes> SubmitLogin(string username, string password)
-        {
-            var app = RenderAt("/login");
-            app.Find("#user").Change(username);
-            app.Find("#pass").Change(password);
-            app.Find("form").Submit();
-            return app;
-        }
+        // The fields are filled and sent on the renderer's dispatcher, so that no render comes
+        // between a Find and its event.
+        private static Task Fill(IRenderedComponent<Routes> app, string username, string password, Action send) =>
+            app.InvokeAsync(() =>
+            {
+                app.Find("#user").Change(username);
+                app.Find("#pass").Change(password);
+                send();
+            });
 
         [Fact]
         public async Task SeededUserLogsInToTheMapWithATokenStoredAndOneRequest()
@@ -32,12 +33,9 @@ namespace ParkingGIS.Tests
                 ConfigureMessageHandler = handler => { logins.InnerHandler = handler; return logins; }
             }));
             var app = RenderAt("/login");
-            app.Find("#user").Change("user");
-            app.Find("#pass").Change("user123");
 
-            // A click on the submit button, as the browser sends it: the button's click, then the form's submit.
-            app.Find("button").Click();
-            app.Find("form").Submit();
+            // A click on the submit button: bUnit, as the browser, raises the button's click, then the form's submit.
+            await Fill(app, "user", "user123", () => app.Find("button").Click());
 
             // A full reload at the map, so that the app starts again signed in.
             var navigation = Service<BunitNavigationManager>();
@@ -49,14 +47,13 @@ namespace ParkingGIS.Tests
         [Fact]
         public async Task WrongPasswordOrEmptyFieldShowsItsMessageAndStoresNoToken()
         {
-            var app = SubmitLogin("admin", "wrong");
+            var app = RenderAt("/login");
+            await Fill(app, "admin", "wrong", () => app.Find("form").Submit());
             app.WaitForAssertion(() => Assert.Contains("Λάθος όνομα χρήστη ή κωδικός.", app.Markup), TimeSpan.FromSeconds(10));
             Assert.Null(await AthStorage.GetTokenAsync());
 
             // The user clicks Login with the password field emptied: nothing is sent.
-            app.Find("#user").Change("admin");
-            app.Find("#pass").Change("");
-            app.Find("button").Click();
+            await Fill(app, "admin", "", () => app.Find("button").Click());
 
             Assert.Contains("Παρακαλώ εισάγετε όνομα χρήστη και κωδικό.", app.Markup);
             Assert.DoesNotContain("Λάθος όνομα χρήστη ή κωδικός.", app.Markup);
