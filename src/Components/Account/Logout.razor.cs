@@ -7,7 +7,7 @@ namespace ParkingGIS.Components.Account
     [Route("/logout")]
     public class LogOut : ComponentBase
     {
-        [Inject] private IAuthService AuthServicee { get; set; }
+        [Inject] private IAuthService AuthService { get; set; }
         [Inject] private NavigationManager Navigation { get; set; }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -21,7 +21,7 @@ namespace ParkingGIS.Components.Account
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
-            await AuthServicee.LogoutAsync();
+            await AuthService.LogoutAsync();
             Navigation.NavigateTo("/login", true);
         }
     }

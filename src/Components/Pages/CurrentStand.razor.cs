@@ -57,10 +57,10 @@ namespace ParkingGIS.Components.Pages
         public EventCallback<int> OnCurrentChanged { get; set; }
 
         /// <summary>
-        /// Holds sign codes, not numbers: every non-empty code in currentStand. It is rebuilt after
+        /// Holds every non-empty sign code in currentStand. It is rebuilt after
         /// each pick or clear and passed to SignsTraffic as IdsToKeep.
         /// </summary>
-        public List<string> IntsToKeep { get; set; } = new();
+        public List<string> IdsToKeep { get; set; } = new();
 
         private string MessageBoxTitle { get; set; } = string.Empty;
 
@@ -134,7 +134,7 @@ namespace ParkingGIS.Components.Pages
 
         private bool ShowMessageBox { get; set; }
 
-        private bool ShowCattegories {  get; set; }
+        private bool ShowCategories {  get; set; }
 
         private bool ShowSigns { get; set; }
 
@@ -214,7 +214,7 @@ namespace ParkingGIS.Components.Pages
             builder.CloseElement();
             builder.OpenElement(38, "button");
             builder.AddAttribute(39, "class", "btn rounded-circle bg-secondary p-2");
-            builder.AddAttribute(40, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, DeleteAllSings));
+            builder.AddAttribute(40, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, DeleteAllSigns));
             builder.AddAttribute(41, "title", "Διαγραφή όλων των πινακίδων");
             builder.AddMarkupContent(42, DeleteIcon);
             builder.CloseElement();
@@ -234,10 +234,10 @@ namespace ParkingGIS.Components.Pages
             builder.AddAttribute(50, "class", "text-center d-none d-md-block col-sm-7 col-lg-8 col-xxl-9 overflow-auto scollByHeight");
             // This is the desktop picker, hidden below the md breakpoint by CSS. SetKey(signTypes)
             // makes Blazor build a new SignsTraffic instance whenever the category changes instead
-            // of reusing the old one. IntsToKeep tells it which sign codes are placed.
+            // of reusing the old one. IdsToKeep tells it which sign codes are placed.
             builder.OpenComponent<SignsTraffic>(51);
             builder.AddComponentParameter(52, "ClickedSign", EventCallback.Factory.Create<SignButtonsInfo>(this, SignsChecked));
-            builder.AddComponentParameter(53, "IdsToKeep", IntsToKeep);
+            builder.AddComponentParameter(53, "IdsToKeep", IdsToKeep);
             builder.AddComponentParameter(54, "signtype", signTypes);
             builder.SetKey(signTypes);
             builder.CloseComponent();
@@ -262,7 +262,7 @@ namespace ParkingGIS.Components.Pages
 
             // Category chooser for small screens. Its buttons set the category and open the sign
             // picker through ShowSignsClick.
-            if (ShowCattegories)
+            if (ShowCategories)
             {
                 builder.OpenElement(66, "div");
                 builder.AddAttribute(67, "class", "modal bg-black bg-opacity-75");
@@ -295,7 +295,7 @@ namespace ParkingGIS.Components.Pages
                 builder.AddAttribute(84, "role", "dialog");
                 builder.OpenComponent<SignsTraffic>(85);
                 builder.AddComponentParameter(86, "ClickedSign", EventCallback.Factory.Create<SignButtonsInfo>(this, SignsChecked));
-                builder.AddComponentParameter(87, "IdsToKeep", IntsToKeep);
+                builder.AddComponentParameter(87, "IdsToKeep", IdsToKeep);
                 builder.AddComponentParameter(88, "signtype", signTypes);
                 builder.AddComponentParameter(89, "CloseSigns", EventCallback.Factory.Create<bool>(this, CloseSignsTab));
                 builder.SetKey(signTypes);
@@ -684,8 +684,8 @@ namespace ParkingGIS.Components.Pages
                 }
             }
             // Rebuilt from currentStand rather than SignsList, so both must be written together
-            // for IntsToKeep to match the slots.
-            IntsToKeep = currentStand.CurSignStand.Values.Where(id => id != string.Empty).ToList();
+            // for IdsToKeep to match the slots.
+            IdsToKeep = currentStand.CurSignStand.Values.Where(id => id != string.Empty).ToList();
             // This must come after the OnClickCurrent call above, because that call sets ShowSigns
             // to true. In this order the small-screen picker closes after each pick instead of
             // reopening for the next slot.
@@ -801,11 +801,11 @@ namespace ParkingGIS.Components.Pages
 
         private void CloseButtons()
         {
-            ShowCattegories = false;
+            ShowCategories = false;
         }
         private void ShowButtonsClick()
         {
-            ShowCattegories = true;
+            ShowCategories = true;
         }
 
         /// <summary>
@@ -813,7 +813,7 @@ namespace ParkingGIS.Components.Pages
         /// so nothing toggles and the picker does not open. Emptying Id switches the heading and
         /// PlaceSign to the new-post path.
         /// </summary>
-        private async Task DeleteAllSings()
+        private async Task DeleteAllSigns()
         {
             CurrButton = 1;
             currentStand.CurSignStand[Position.First] = string.Empty;
@@ -842,7 +842,7 @@ namespace ParkingGIS.Components.Pages
             SvgString6 = string.Empty;
             SignsList = new string[6, 3];
             CurrentCss1 = "current_sign_Div_Clicked"; CurrentCss2 = ""; CurrentCss3 = ""; CurrentCss4 = ""; CurrentCss5 = ""; CurrentCss6 = "";
-            IntsToKeep = currentStand.CurSignStand.Values.Where(id => id != string.Empty).ToList();
+            IdsToKeep = currentStand.CurSignStand.Values.Where(id => id != string.Empty).ToList();
             Id = string.Empty;
             await OnCurrentChanged.InvokeAsync(1);
         }

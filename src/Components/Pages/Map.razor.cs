@@ -88,7 +88,7 @@ namespace ParkingGIS.Components.Pages
         [Inject]
         private NavigationManager Nav { get; set; }
         /// <summary>
-        /// The plate filter handed to PayLoadRowConstractor. Null is treated as -1, which shows
+        /// The plate filter handed to PayloadRowConstructor. Null is treated as -1, which shows
         /// every sign.
         /// </summary>
         [Parameter]
@@ -348,9 +348,9 @@ namespace ParkingGIS.Components.Pages
         /// </summary>
         /// <param name="isNew"></param>
         /// <param name="oldLineID"></param>
-        /// <param name="isfreeLine"></param>
+        /// <param name="isFreeLine"></param>
         /// <returns></returns>
-        public RenderFragment CreateNewLineFragment(bool isNew, Guid oldLineID, bool isfreeLine) => __builder =>
+        public RenderFragment CreateNewLineFragment(bool isNew, Guid oldLineID, bool isFreeLine) => __builder =>
         {
             __builder.OpenElement(32, "div");
             __builder.AddAttribute(33, "class", "text-center py-3 my4 py-md-0 overflow-hidden");
@@ -375,7 +375,7 @@ namespace ParkingGIS.Components.Pages
             __builder.AddAttribute(107, CssScope);
             __builder.OpenElement(108, "button");
             __builder.AddAttribute(109, "class", "btn btn-primary");
-            __builder.AddAttribute(110, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CreateExtendedLine(isNew, oldLineID, isfreeLine)));
+            __builder.AddAttribute(110, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CreateExtendedLine(isNew, oldLineID, isFreeLine)));
             __builder.AddAttribute(111, CssScope);
             __builder.AddMarkupContent(112, "Εισαγωγή");
             __builder.CloseElement();
@@ -556,7 +556,7 @@ namespace ParkingGIS.Components.Pages
                 try
                 {
                     // Written by ChangeMapType. When nothing is stored, "RoadMap" is used.
-                    var MapType = Preferences.Get("MapType", "RoadMap");
+                    var mapType = Preferences.Get("MapType", "RoadMap");
                     dotNetHelper = DotNetObjectReference.Create(this);
 
                     // The helper must be registered before init, so callbacks the map raises
@@ -594,7 +594,7 @@ namespace ParkingGIS.Components.Pages
                             UserLocation.Latitude,
                             UserLocation.Longitude,
                             UserLocation.Zoom,
-                            MapType);
+                            mapType);
                     }
                     else
                     {
@@ -603,7 +603,7 @@ namespace ParkingGIS.Components.Pages
                             geolocationPosition.Latitude,
                             geolocationPosition.Longitude,
                             Zoom,
-                            MapType);
+                            mapType);
                         ErrorMessage = "Unable to get location";
                     }
 
@@ -845,12 +845,12 @@ namespace ParkingGIS.Components.Pages
                 ModifiedAt = DateTime.UtcNow,
                 ModifiedBy = CurrentUserName
             });
-            RestResponse? secresponse;
+            RestResponse? secondResponse;
             // The second line is optional. Without secondId, its request is skipped and only the
             // first response decides the outcome.
             if (secondId != null)
             {
-                secresponse = await lineService.UpdateLine(new Line()
+                secondResponse = await lineService.UpdateLine(new Line()
                 {
                     Id = secondId ?? Guid.Empty,
                     StartLatitude = secondStartLat ?? 0,
@@ -863,10 +863,10 @@ namespace ParkingGIS.Components.Pages
             }
             else
             {
-                secresponse = null;
+                secondResponse = null;
             }
             HideWaiting();
-            if (response.IsSuccessful && (secresponse is null || secresponse.IsSuccessful))
+            if (response.IsSuccessful && (secondResponse is null || secondResponse.IsSuccessful))
             {
                 await GetAllLines();
                 ShowResponse("Η γραμμή ενημερώθηκε με επιτυχία.");
@@ -875,7 +875,7 @@ namespace ParkingGIS.Components.Pages
             {
                 string header = "Πρόβλημα";
                 // The second status shows as 0 when there was no second request.
-                ShowMessageModal(header, $"Παρουσιάστηκε πρόβλημα {response.StatusCode} {secresponse?.StatusCode ?? 0} {response.StatusDescription}{secresponse?.StatusDescription ?? string.Empty}", null);
+                ShowMessageModal(header, $"Παρουσιάστηκε πρόβλημα {response.StatusCode} {secondResponse?.StatusCode ?? 0} {response.StatusDescription}{secondResponse?.StatusDescription ?? string.Empty}", null);
             }
         }
 
@@ -1737,11 +1737,11 @@ namespace ParkingGIS.Components.Pages
         /// <param name="slng"></param>
         /// <param name="elat"></param>
         /// <param name="elng"></param>
-        /// <param name="isfreeLine"></param>
+        /// <param name="isFreeLine"></param>
         /// <returns></returns>
-        private async Task CreateExtendedLine(Guid id, double slat, double slng, double elat, double elng, bool isfreeLine)
+        private async Task CreateExtendedLine(Guid id, double slat, double slng, double elat, double elng, bool isFreeLine)
         {
-            ShowMessageModal("Δημιουργία Νέας Γραμμής", "", CreateNewLineFragment(false, id, isfreeLine), true, false);
+            ShowMessageModal("Δημιουργία Νέας Γραμμής", "", CreateNewLineFragment(false, id, isFreeLine), true, false);
         }
 
 
@@ -1751,7 +1751,7 @@ namespace ParkingGIS.Components.Pages
         /// <param name="signs"></param>
         /// <param name="condition"></param>
         /// <returns></returns>
-        private async Task<List<PayloadRow>> PayLoadRowConstractor(List<Common.Models.Sign> signs, int condition)
+        private async Task<List<PayloadRow>> PayloadRowConstructor(List<Common.Models.Sign> signs, int condition)
         {
             // Always exactly six rows, one per position on the stand. A position with no sign
             // keeps empty Id, Svg and Condition strings, so the JS side always receives six
@@ -1872,7 +1872,7 @@ namespace ParkingGIS.Components.Pages
             var response = await poleService.CreatePole(pole);
             if (response.IsSuccessful)
             {
-                await PayLoadRowConstractor(newSigns, PlatesCondition ?? -1);
+                await PayloadRowConstructor(newSigns, PlatesCondition ?? -1);
                 // After a successful create, only this one marker is added on the map. The other
                 // poles are not reloaded.
                 await JS.InvokeVoidAsync("leafletMap.addPole", newID, stickCondition, lat, lng);
@@ -1914,7 +1914,7 @@ namespace ParkingGIS.Components.Pages
                         // Signs with Condition -2 are left out before the rows are built.
                         // PlatesCondition null is treated as -1, which shows every sign. Each sign
                         // costs one SQLite lookup for its SVG.
-                        var signsArray = await PayLoadRowConstractor(pole.Signs.FindAll(s => s.Condition != -2), PlatesCondition ?? -1);
+                        var signsArray = await PayloadRowConstructor(pole.Signs.FindAll(s => s.Condition != -2), PlatesCondition ?? -1);
                         await JS.InvokeVoidAsync("leafletMap.addPoles", pole.Id, pole.Condition, pole.Latitude, pole.Longitude, signsArray);
                     }
                     // Scaling runs once, after every pole has been sent to the map.
@@ -2188,14 +2188,14 @@ namespace ParkingGIS.Components.Pages
         /// <returns></returns>
         private async Task<string?> StyleStringConvertor(string code)
         {
-            var task = await sqlLiteService.GetSignByIdAsync(code);
-            if (!string.IsNullOrEmpty(task))
+            var svg = await sqlLiteService.GetSignByIdAsync(code);
+            if (!string.IsNullOrEmpty(svg))
             {
                 // The SVG text is Base64-encoded so its quotes and angle brackets stay out of the
                 // inline style's url('...'). For example, "<svg/>" becomes
                 // "data:image/svg+xml;base64,PHN2Zy8+".
-                byte[] asciiBytes = System.Text.Encoding.UTF8.GetBytes(task);
-                return "data:image/svg+xml;base64," + Convert.ToBase64String(asciiBytes);
+                byte[] svgBytes = System.Text.Encoding.UTF8.GetBytes(svg);
+                return "data:image/svg+xml;base64," + Convert.ToBase64String(svgBytes);
             }
             // A missing SVG gives an empty string, so the sign's div gets url('') and shows no
             // image.
@@ -2227,12 +2227,12 @@ namespace ParkingGIS.Components.Pages
         /// Line Edit box, used to display inputs for editing line
         /// </summary>
         /// <param name="id"></param>
-        /// <param name="linColorToUpdate"></param>
+        /// <param name="lineColorToUpdate"></param>
         /// <param name="lineTypeToUpdate"></param>
         /// <param name="linePropertyToUpdate"></param>
         /// <param name="lineConditionToUpdate"></param>
         /// <returns></returns>
-        private async Task EditLine(Guid id, string linColorToUpdate, int lineTypeToUpdate, int linePropertyToUpdate, int lineConditionToUpdate, double lat, double lng)
+        private async Task EditLine(Guid id, string lineColorToUpdate, int lineTypeToUpdate, int linePropertyToUpdate, int lineConditionToUpdate, double lat, double lng)
         {
             keepUserData.SaveUserLocation(new GeolocationResult()
             {
@@ -2257,7 +2257,7 @@ namespace ParkingGIS.Components.Pages
                 // opens its own region. The numbers inside a region are local to it and cannot
                 // clash with the numbers of this fragment.
                 AddSelectField(__builder, 342, "Τύπος:", lineTypeToUpdate, value => lineTypeToUpdate = value, () => lineTypeToUpdate, LineTypeOptions);
-                AddSelectField(__builder, 356, "Χρώμα:", linColorToUpdate, value => linColorToUpdate = value, () => linColorToUpdate, LineColorOptions);
+                AddSelectField(__builder, 356, "Χρώμα:", lineColorToUpdate, value => lineColorToUpdate = value, () => lineColorToUpdate, LineColorOptions);
                 AddSelectField(__builder, 377, "Ιδιότητα:", linePropertyToUpdate, value => linePropertyToUpdate = value, () => linePropertyToUpdate, LinePropertyOptions);
                 AddSelectField(__builder, 392, "Κατάσταση:", lineConditionToUpdate, value => lineConditionToUpdate = value, () => lineConditionToUpdate, LineConditionOptions);
                 __builder.CloseElement();
@@ -2270,7 +2270,7 @@ namespace ParkingGIS.Components.Pages
                 __builder.AddAttribute(411, CssScope);
                 __builder.OpenElement(412, "button");
                 __builder.AddAttribute(413, "class", "btn btn-primary");
-                __builder.AddAttribute(414, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => UpdateLineProperties(id, linColorToUpdate, lineTypeToUpdate, linePropertyToUpdate, lineConditionToUpdate)));
+                __builder.AddAttribute(414, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => UpdateLineProperties(id, lineColorToUpdate, lineTypeToUpdate, linePropertyToUpdate, lineConditionToUpdate)));
                 __builder.AddAttribute(415, CssScope);
                 __builder.AddMarkupContent(416, "Επεξεργασία");
                 __builder.CloseElement();

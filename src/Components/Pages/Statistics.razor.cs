@@ -34,7 +34,7 @@ namespace ParkingGIS.Components.Pages
         private int GoodConditionPlates { get; set; }
         private int BadConditionPlates { get; set; }
         private int NeedRestorationPlates { get; set; }
-        private List<PieChart.PieChartItem> Sings { get; set; } = new List<PieChart.PieChartItem>();
+        private List<PieChart.PieChartItem> Signs { get; set; } = new List<PieChart.PieChartItem>();
 
         int TotalLines { get; set; }
         int GoodConditionLines { get; set; }
@@ -95,7 +95,7 @@ namespace ParkingGIS.Components.Pages
             builder.AddMarkupContent(32, " πινακίδες καταχωρημένες στο σύστημα.");
             builder.CloseElement();
             builder.OpenComponent<PieChart>(33);
-            builder.AddAttribute(34, "Data", Sings);
+            builder.AddAttribute(34, "Data", Signs);
             builder.AddAttribute(35, "Width", 300);
             builder.AddAttribute(36, "Height", 300);
             builder.CloseComponent();
@@ -173,11 +173,11 @@ namespace ParkingGIS.Components.Pages
                 NeedRestorationPlates = AllSigns.Where(c => c.Condition == 2).Count();
 
                 var Signs1 = new PieChart.PieChartItem { Label = "Καλή", Color = "#00cc00", Value = GoodConditionPlates };
-                Sings.Add(Signs1);
+                Signs.Add(Signs1);
                 var Signs2 = new PieChart.PieChartItem { Label = "Φθαρμένη", Color = "#ff9900", Value = BadConditionPlates };
-                Sings.Add(Signs2);
+                Signs.Add(Signs2);
                 var Signs3 = new PieChart.PieChartItem { Label = "Χρειάζεται επισκευή", Color = "#ff0000", Value = NeedRestorationPlates };
-                Sings.Add(Signs3);
+                Signs.Add(Signs3);
             }
 
             // The same area id is used, so lines and poles describe the same area.

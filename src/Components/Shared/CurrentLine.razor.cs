@@ -57,7 +57,7 @@ namespace ParkingGIS.Components.Shared
         private const double Flattening = 1 / 298.257223563;
         private int LineType {  get; set; }
         private int LineProperty { get; set; }
-        private int LineContition { get; set; }
+        private int LineCondition { get; set; }
         private RenderFragment InfoContent { get; set; } = null!;
         private bool Edit { get; set; }
         bool ShowMessageBox { get; set; } = false;
@@ -315,7 +315,7 @@ namespace ParkingGIS.Components.Shared
                 LineType = LineToEdit.LineType;
                 LineColor = LineToEdit.LineColor;
                 LineProperty = LineToEdit.LineProperty;
-                LineContition = LineToEdit.Condition;
+                LineCondition = LineToEdit.Condition;
                 // The current length is shown in whole metres, measured between the stored
                 // endpoints.
                 LineLength = VincentyDistance(LineToEdit.StartLatitude, LineToEdit.StartLongitude, LineToEdit.EndLatitude, LineToEdit.EndLongitude);
@@ -337,7 +337,7 @@ namespace ParkingGIS.Components.Shared
                     LineType = LineType,
                     LineColor = LineColor,
                     LineProperty = LineProperty,
-                    Condition = LineContition,
+                    Condition = LineCondition,
                     ModifiedBy = CurrentUserName,
                 };
                 var response = await lineService.UpdateLine(UpdatedLine);
@@ -368,12 +368,12 @@ namespace ParkingGIS.Components.Shared
             if (IsNew == "0" && Direction == "0")
             {
                 // Hands the new id and style to the map so the user can draw the line there.
-                await JS.InvokeVoidAsync("leafletMap.setCreateLineToTrue", newID, LineType, LineColor, LineContition, LineProperty);
+                await JS.InvokeVoidAsync("leafletMap.setCreateLineToTrue", newID, LineType, LineColor, LineCondition, LineProperty);
             }
             else if(IsNew == "1" && Direction != "0")
             {
                 var result = await CreateExtendedLineCalc(LineToEdit.StartLatitude, LineToEdit.StartLongitude, LineToEdit.EndLatitude, LineToEdit.EndLongitude, LineLength, Direction);
-                await JS.InvokeVoidAsync("leafletMap.createExtendedLine", newID, LineType, LineColor, LineContition, LineProperty);
+                await JS.InvokeVoidAsync("leafletMap.createExtendedLine", newID, LineType, LineColor, LineCondition, LineProperty);
                 await JS.InvokeVoidAsync("leafletMap.createLine", result.first.Latitude, result.first.Longitude);
                 await JS.InvokeVoidAsync("leafletMap.createLine", result.second.Latitude, result.second.Longitude);
             }
@@ -614,14 +614,14 @@ namespace ParkingGIS.Components.Shared
             navM?.NavigateTo($"map/1/-1/-1", false, false);
             if (!string.IsNullOrEmpty(Id))
             {
-                var CurrentLine = await GetTheCurrentLine();
+                var currentLine = await GetTheCurrentLine();
                 // A zero start latitude is taken to mean no line was loaded, since
                 // GetTheCurrentLine returns a newly constructed Line on every failure.
-                if (CurrentLine.StartLatitude != 0)
+                if (currentLine.StartLatitude != 0)
                 {
                     // Asks for a line at the current end point. If one is returned, the extension
                     // is computed from that line instead of the current one.
-                    var response = await lineService.GetLineByLatLng(CurrentLine.EndLatitude, CurrentLine.EndLongitude, "1");
+                    var response = await lineService.GetLineByLatLng(currentLine.EndLatitude, currentLine.EndLongitude, "1");
                     if (response.IsSuccessful)
                     {
                         if (!string.IsNullOrEmpty(response.Content))
@@ -639,8 +639,8 @@ namespace ParkingGIS.Components.Shared
                         }
                         else
                         {
-                            var result = await CreateExtendedLineCalc(CurrentLine.StartLatitude, CurrentLine.StartLongitude, CurrentLine.EndLatitude, CurrentLine.EndLongitude, LineLength, "1");
-                            await JS.InvokeVoidAsync("leafletMap.EditLine", Id, result.second.Latitude, result.second.Longitude, CurrentLine.EndLatitude, CurrentLine.EndLongitude);
+                            var result = await CreateExtendedLineCalc(currentLine.StartLatitude, currentLine.StartLongitude, currentLine.EndLatitude, currentLine.EndLongitude, LineLength, "1");
+                            await JS.InvokeVoidAsync("leafletMap.EditLine", Id, result.second.Latitude, result.second.Longitude, currentLine.EndLatitude, currentLine.EndLongitude);
                         }
                     }
                     else
@@ -659,11 +659,11 @@ namespace ParkingGIS.Components.Shared
             navM?.NavigateTo($"map/1/-1/-1", false, false);
             if (!string.IsNullOrEmpty(Id))
             {
-                var CurrentLine = await GetTheCurrentLine();
-                if (CurrentLine.StartLatitude != 0)
+                var currentLine = await GetTheCurrentLine();
+                if (currentLine.StartLatitude != 0)
                 {
-                    var result = await CreateExtendedLineCalc(CurrentLine.StartLatitude, CurrentLine.StartLongitude, CurrentLine.EndLatitude, CurrentLine.EndLongitude, LineLength, "-1");
-                    await JS.InvokeVoidAsync("leafletMap.EditLine", Id, result.first.Latitude, result.first.Longitude, CurrentLine.StartLatitude, CurrentLine.StartLongitude);
+                    var result = await CreateExtendedLineCalc(currentLine.StartLatitude, currentLine.StartLongitude, currentLine.EndLatitude, currentLine.EndLongitude, LineLength, "-1");
+                    await JS.InvokeVoidAsync("leafletMap.EditLine", Id, result.first.Latitude, result.first.Longitude, currentLine.StartLatitude, currentLine.StartLongitude);
                 }
             }
         }
