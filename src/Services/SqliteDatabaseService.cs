@@ -73,7 +73,7 @@ namespace ParkingGIS.Services
                     if (cloudVersion > dbInstalledVersion)
                     {
                         //the trick is to save locally after successful request and not automaticaly let it write a byte[]
-                        byte[] bytes = await _httpClient.GetByteArrayAsync(new Uri(_restClient.Options.BaseUrl!, "download/SignsData209261.db"));
+                        byte[] bytes = await _httpClient.GetByteArrayAsync(new Uri(_restClient.Options.BaseUrl!, "download/" + DatabaseFilename));
                         string deviceOS = GetOsName();
                         // The download has already finished before old files are deleted, so a
                         // failed download throws with the local file still in place. This deletes

@@ -471,9 +471,7 @@ namespace ParkingGIS.Components.Pages
 
                 if (versionArray is not null)
                 {
-                    var oldVersion = new Version(versionArray[0], versionArray[1], versionArray[2], versionArray[3]);
-
-                    return oldVersion;
+                    return new Version(versionArray[0], versionArray[1], versionArray[2], versionArray[3]);
                 }
                 return null;
             }
@@ -873,9 +871,8 @@ namespace ParkingGIS.Components.Pages
             }
             else
             {
-                string header = "Πρόβλημα";
                 // The second status shows as 0 when there was no second request.
-                ShowMessageModal(header, $"Παρουσιάστηκε πρόβλημα {response.StatusCode} {secondResponse?.StatusCode ?? 0} {response.StatusDescription}{secondResponse?.StatusDescription ?? string.Empty}", null);
+                ShowMessageModal("Πρόβλημα", $"Παρουσιάστηκε πρόβλημα {response.StatusCode} {secondResponse?.StatusCode ?? 0} {response.StatusDescription}{secondResponse?.StatusDescription ?? string.Empty}", null);
             }
         }
 

@@ -151,20 +151,16 @@ namespace ParkingGIS.Components.Pages
 
                 // Slice order and colours are the same in all three charts: green for good, orange
                 // for worn, red for needs repair.
-                var Stand1 = new PieChart.PieChartItem { Label = "Καλός", Color = "#00cc00", Value = GoodConditionStands };
-                Stands.Add(Stand1);
-                var Stand2 = new PieChart.PieChartItem { Label = "Φθαρμένος", Color = "#ff9900", Value = BadConditionStands };
-                Stands.Add(Stand2);
-                var Stand3 = new PieChart.PieChartItem { Label = "Χρειάζεται επισκευή", Color = "#ff0000", Value = NeedRestorationStands };
-                Stands.Add(Stand3);
+                Stands.Add(new PieChart.PieChartItem { Label = "Καλός", Color = "#00cc00", Value = GoodConditionStands });
+                Stands.Add(new PieChart.PieChartItem { Label = "Φθαρμένος", Color = "#ff9900", Value = BadConditionStands });
+                Stands.Add(new PieChart.PieChartItem { Label = "Χρειάζεται επισκευή", Color = "#ff0000", Value = NeedRestorationStands });
 
                 List<Sign> AllSigns = new List<Sign>();
                 // Signs are counted only from poles that passed the -2 filter. A sign on an
                 // excluded pole is skipped even when its own condition is valid.
                 foreach (var pole in Polelist)
                 {
-                    var SignList = pole.Signs.FindAll(s => s.Condition != -2);
-                    AllSigns.AddRange(SignList);
+                    AllSigns.AddRange(pole.Signs.FindAll(s => s.Condition != -2));
                 }
 
                 TotalPlates = AllSigns.Count();
@@ -172,12 +168,9 @@ namespace ParkingGIS.Components.Pages
                 BadConditionPlates = AllSigns.Where(c => c.Condition == 1).Count();
                 NeedRestorationPlates = AllSigns.Where(c => c.Condition == 2).Count();
 
-                var Signs1 = new PieChart.PieChartItem { Label = "Καλή", Color = "#00cc00", Value = GoodConditionPlates };
-                Signs.Add(Signs1);
-                var Signs2 = new PieChart.PieChartItem { Label = "Φθαρμένη", Color = "#ff9900", Value = BadConditionPlates };
-                Signs.Add(Signs2);
-                var Signs3 = new PieChart.PieChartItem { Label = "Χρειάζεται επισκευή", Color = "#ff0000", Value = NeedRestorationPlates };
-                Signs.Add(Signs3);
+                Signs.Add(new PieChart.PieChartItem { Label = "Καλή", Color = "#00cc00", Value = GoodConditionPlates });
+                Signs.Add(new PieChart.PieChartItem { Label = "Φθαρμένη", Color = "#ff9900", Value = BadConditionPlates });
+                Signs.Add(new PieChart.PieChartItem { Label = "Χρειάζεται επισκευή", Color = "#ff0000", Value = NeedRestorationPlates });
             }
 
             // The same area id is used, so lines and poles describe the same area.
@@ -192,12 +185,9 @@ namespace ParkingGIS.Components.Pages
                 BadConditionLines = Linelist.Where(c => c.Condition == 1).Count();
                 NeedRepairLines = Linelist.Where(c => c.Condition == 2).Count();
 
-                var line1 = new PieChart.PieChartItem { Label = "Καλή", Color = "#00cc00", Value = GoodConditionLines };
-                Lines.Add(line1);
-                var line2 = new PieChart.PieChartItem { Label = "Φθαρμένη", Color = "#ff9900", Value = BadConditionLines };
-                Lines.Add(line2);
-                var line3 = new PieChart.PieChartItem { Label = "Χρειάζεται επισκευή", Color = "#ff0000", Value = NeedRepairLines };
-                Lines.Add(line3);
+                Lines.Add(new PieChart.PieChartItem { Label = "Καλή", Color = "#00cc00", Value = GoodConditionLines });
+                Lines.Add(new PieChart.PieChartItem { Label = "Φθαρμένη", Color = "#ff9900", Value = BadConditionLines });
+                Lines.Add(new PieChart.PieChartItem { Label = "Χρειάζεται επισκευή", Color = "#ff0000", Value = NeedRepairLines });
             }
         }
         protected override async Task OnInitializedAsync()

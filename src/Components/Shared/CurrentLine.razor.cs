@@ -517,8 +517,7 @@ namespace ParkingGIS.Components.Shared
             double latRad = DegreesToRadians(lat);
             double lngRad = DegreesToRadians(lng);
             double brngRad = DegreesToRadians(bearing);
-            double R = 6378137;
-            double d = meters / R;
+            double d = meters / EarthRadiusMeters;
 
             double newLat = Math.Asin(Math.Sin(latRad) * Math.Cos(d) +
                                        Math.Cos(latRad) * Math.Sin(d) * Math.Cos(brngRad));
@@ -579,10 +578,9 @@ namespace ParkingGIS.Components.Shared
             {
                 if (!string.IsNullOrEmpty(response.Content))
                 {
-                    string jsonresult = response.Content;
                     // Case-insensitive matching lets camelCase JSON property names bind to the
                     // model.
-                    var foundLine = JsonSerializer.Deserialize<Common.Models.Line>(jsonresult, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+                    var foundLine = JsonSerializer.Deserialize<Common.Models.Line>(response.Content, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
                     if (foundLine != null)
                     {
                         return foundLine;
